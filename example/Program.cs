@@ -1,5 +1,10 @@
 using SQLite;
 using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Torritix.Client.Framework.Common;
+using Torritix.Remediation.Agent.Common.MicrosoftWrappers;
 using Torritix.Remediation.SQLiteWrapper.Implementations;
 using Torritix.Remediation.SQLiteWrapper.Interfaces;
 
@@ -25,7 +30,7 @@ namespace Torritix.Remediation.SQLiteWrapper.Example
             ISQLiteDbMgr db = factory.CreateInstance(folder, "parts");
             db.CreateTable<Part>();
             db.Insert(new Part { Id = 1, Name = "bolt", Qty = 10 });
-            db.Insert(new Part { Id = 2, Name = "nut", Qty = 20 });
+            db.Insert(new Part { Id = 2, Name = "nut", Qty = 5 });
             db.Update(new Part { Id = 1, Name = "bolt", Qty = 15 });
             db.UpdateOrInsert(new Part { Id = 3, Name = "washer", Qty = 30 });
 
@@ -36,6 +41,23 @@ namespace Torritix.Remediation.SQLiteWrapper.Example
             }
             Console.WriteLine("First named nut: " + db.RetrieveFirstMatchingRecord<Part>(p => p.Name == "nut"));
             Console.WriteLine("Integrity check: " + db.IntegrityCheck());
+            db.CloseDb();
+
+            var backup = new BackupAndRecovery(folder, "parts", "example", new ConsoleLog(), factory, new SystemThreadingTimerFactory());
+            backup.InitBackup();
+            string backupFolder = Path.Combine(folder, "Backup");
+            while (!Directory.Exists(backupFolder) || Directory.GetFiles(backupFolder).Length == 0)
+            {
+                Thread.Sleep(100);
+            }
+            Console.WriteLine("Backup: " + Directory.GetFiles(backupFolder).Max());
+            Console.WriteLine("Recovered: " + backup.RecoverDatabase());
+
+            db = factory.CreateInstance(folder, "parts");
+            foreach (Part part in db.Table<Part>().ToList())
+            {
+                Console.WriteLine("  " + part);
+            }
             db.CloseDb();
         }
     }

@@ -42,7 +42,7 @@ namespace Torritix.Remediation.SQLiteWrapper.Implementations
         {
             DBPath = dbPath;
             DBName = dbName;
-            _backupPath = DBPath + "\\Backup";
+            _backupPath = Path.Combine(DBPath, "Backup");
             InstanceName = instanceName;
             FullDbPath = Path.Combine(dbPath, dbName + ".sqlite");
             Log = log;
@@ -95,7 +95,7 @@ namespace Torritix.Remediation.SQLiteWrapper.Implementations
             // deleted and the next older one is tried.
             for (int i = 0; i < databaseBackupFiles.Length; i++)
             {
-                var databaseBackupFile = _backupPath + @"\" + databaseBackupFiles[i].Name;
+                var databaseBackupFile = Path.Combine(_backupPath, databaseBackupFiles[i].Name);
 
                 try
                 {
