@@ -5,7 +5,7 @@ namespace Torritix.Remediation.SQLite
 {
     /// <summary>
     /// Names the database file that SQLiteDbMgr opens: the folder and name joined as
-    /// "<name>.sqlite", the same file BackupAndRecovery copies.
+    /// "name.sqlite", the same file BackupAndRecovery copies.
     /// </summary>
     public class AccessSQLiteDBSettings
     {
