@@ -97,6 +97,23 @@ namespace Torritix.Remediation.SQLiteWrapper.Tests
         }
 
         [Fact]
+        public void Backup_FailedCopy_IsCaughtAndReleasesDatabase()
+        {
+            Write(1);
+            Create(Timer);
+            // Folders under the next backup names make the copy throw.
+            for (int s = 0; s < 5; s++)
+            {
+                Directory.CreateDirectory(Path.Combine(BackupFolder, string.Format("inv{0:yyyy-MM-dd_HH-mm-ss}.sqlite", DateTime.Now.AddSeconds(s))));
+            }
+
+            Timer.Fire();
+
+            Write(2);
+            Assert.Equal(new[] { 1, 2 }, ReadIds());
+        }
+
+        [Fact]
         public void RecoverDatabase_FalseWithoutBackups()
         {
             Write(1);

@@ -87,11 +87,16 @@ namespace Torritix.Remediation.SQLiteWrapper.Tests
         }
 
         [Fact]
-        public void GetExclusiveLockOnDB_TrueOnOpenDatabase()
+        public void GetExclusiveLockOnDB_BlocksOtherWritersUntilClosed()
         {
             ISQLiteDbMgr db = Open();
+            ISQLiteDbMgr other = new SQLiteDbMgrFactory().CreateInstance(Folder, "inv");
+
             Assert.True(db.GetExclusiveLockOnDB());
+            Assert.False(other.Insert(new Item { Id = 1, Name = "bolt" }));
             db.CloseDb();
+            Assert.True(other.Insert(new Item { Id = 1, Name = "bolt" }));
+            other.CloseDb();
         }
     }
 }

@@ -161,22 +161,32 @@ namespace Torritix.Remediation.SQLiteWrapper.Implementations
             var backupFilePath = Path.Combine(_backupPath, backupFileName);
 
             ISQLiteDbMgr dbMgr = SqliteDbMgrFactory.CreateInstance(DBPath, DBName);
-            // The exclusive-lock result is ignored; the copy proceeds even if the lock was not
-            // taken.
-            dbMgr.GetExclusiveLockOnDB();
-            lock (_dbLock)
+            try
             {
-                if (File.Exists(FullDbPath))
+                // The exclusive-lock result is ignored; the copy proceeds even if the lock was not
+                // taken.
+                dbMgr.GetExclusiveLockOnDB();
+                lock (_dbLock)
                 {
-                    File.Copy(FullDbPath, backupFilePath, true);
-                    Log.Info($"[{InstanceName}]: {nameof(Backup)} - Database file backup completed.");
-                }
-                else
-                {
-                    Log.Info($"[{InstanceName}]: {nameof(Backup)} - Database file not present to take backup");
+                    if (File.Exists(FullDbPath))
+                    {
+                        File.Copy(FullDbPath, backupFilePath, true);
+                        Log.Info($"[{InstanceName}]: {nameof(Backup)} - Database file backup completed.");
+                    }
+                    else
+                    {
+                        Log.Info($"[{InstanceName}]: {nameof(Backup)} - Database file not present to take backup");
+                    }
                 }
             }
-            dbMgr.CloseDb();
+            catch (Exception ex)
+            {
+                Log.Error($"[{InstanceName}]: {nameof(Backup)} - Exception occure while doing database backup {ex.Message}.");
+            }
+            finally
+            {
+                dbMgr.CloseDb();
+            }
         }
 
         /// <summary>

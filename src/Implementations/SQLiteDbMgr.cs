@@ -147,6 +147,9 @@ namespace Torritix.Remediation.SQLiteWrapper.Implementations
             try
             {
                 string result = DbCxn.ExecuteScalar<string>("PRAGMA main.locking_mode=EXCLUSIVE;");
+                // The mode takes no lock by itself; this read takes a shared lock, held until
+                // CloseDb, so no other connection can write meanwhile.
+                DbCxn.ExecuteScalar<int>("select count(*) from sqlite_master;");
                 if(result == "exclusive")
                 {
                     return true;
