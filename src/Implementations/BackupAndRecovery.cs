@@ -58,10 +58,9 @@ namespace Torritix.Remediation.SQLiteWrapper.Implementations
 
         public void InitBackup()
         {
-            TimeSpan backuptimer = TimeSpan.FromMinutes(BackupInterval);
             // Due time zero fires the first backup at once, then every BackupInterval minutes; a
             // false return leaves the timer disabled.
-            if (!PeriodicBackupGenerator.Change(TimeSpan.Zero, backuptimer))
+            if (!PeriodicBackupGenerator.Change(TimeSpan.Zero, TimeSpan.FromMinutes(BackupInterval)))
             {
                 Log.Trace($"[{InstanceName}]: {nameof(InitBackup)} - Failed to change backup timer!");
                 return;

@@ -18,8 +18,7 @@ namespace Torritix.Remediation.SQLiteWrapper.Implementations
         public SQLiteDbMgr(string dbPath, string dbName)
         {
             DBSettings = new AccessSQLiteDBSettings(dbPath, dbName);
-            SQLiteConnectionString sqlFileName = DBSettings.GetConnectionString();
-            DbCxn = new SQLiteConnection(sqlFileName);
+            DbCxn = new SQLiteConnection(DBSettings.GetConnectionString());
         }
         
         public void CreateTable<T>()
